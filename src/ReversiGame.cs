@@ -293,7 +293,7 @@ public class ReversiGame : MonoBehaviour
         if (alt && Input.GetKeyDown(KeyCode.G)) OpenMenu(0);
         if (alt && Input.GetKeyDown(KeyCode.S)) OpenMenu(1);
         if (alt && Input.GetKeyDown(KeyCode.H)) OpenMenu(2);
-        if (Pad.Down(PadButton.Back) || Input.GetKeyDown(KeyCode.F10))
+        if (Pad.Down(PadButton.Select) || Input.GetKeyDown(KeyCode.F10))
         {
             if (openMenu < 0) OpenMenu(0);
             else openMenu = -1;
@@ -315,11 +315,11 @@ public class ReversiGame : MonoBehaviour
         if (Input.GetKeyDown(KeyCode.PageUp)) MovePointer(1, -1);
         if (Input.GetKeyDown(KeyCode.End)) MovePointer(-1, 1);
         if (Input.GetKeyDown(KeyCode.PageDown)) MovePointer(1, 1);
-        if (Input.GetKeyDown(KeyCode.Tab) || Pad.Down(PadButton.RB) || Pad.Down(PadButton.LB))
+        if (Input.GetKeyDown(KeyCode.Tab) || Pad.Down(PadButton.R) || Pad.Down(PadButton.L))
         {
             // LB both triggers the jump and, while held, turns it backwards.
             bool back = Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift)
-                || Pad.Held(PadButton.LB);
+                || Pad.Held(PadButton.L);
             TabJump(!back);
         }
         if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)
@@ -330,8 +330,8 @@ public class ReversiGame : MonoBehaviour
         }
         if (Pad.Down(PadButton.Y)) Pass();
         if (Pad.Down(PadButton.Start)) NewGame();
-        if (Pad.Down(PadButton.LT)) SetSkill(skill - 1);
-        if (Pad.Down(PadButton.RT)) SetSkill(skill + 1);
+        if (Pad.Down(PadButton.LTrigger)) SetSkill(skill - 1);
+        if (Pad.Down(PadButton.RTrigger)) SetSkill(skill + 1);
     }
 
     void OpenMenu(int m)
@@ -714,7 +714,7 @@ public class ReversiGame : MonoBehaviour
 
     void DrawBoard()
     {
-        float x0 = left, bottom = clientY + top, D = cell * 8, d = depth3d;
+        float x0 = left, bottom = clientY + top, D = cell * 8; int d = depth3d;
         // the shadow, the two side faces, then the top of the board
         Fill(new Rect(x0 + 2 * d, bottom + 2 * d, D, D), Color.black);
         for (int i = 1; i < d; i++)
@@ -940,13 +940,13 @@ public class ReversiGame : MonoBehaviour
         // A closes the refusal box.
         yield return Press(PadButton.A);
         px = 0; py = 0;
-        yield return Press(PadButton.RB);
+        yield return Press(PadButton.R);
         bool tabOk = ReversiEngine.IsLegal(ReversiEngine.Square(px, py), 2);
         yield return Press(PadButton.X);                      // hint - puts the pointer on it
         yield return WaitIdle();
         bool hintOk = practice && ReversiEngine.IsLegal(ReversiEngine.Square(px, py), 2);
-        yield return Press(PadButton.RT);
-        yield return Press(PadButton.RT);
+        yield return Press(PadButton.RTrigger);
+        yield return Press(PadButton.RTrigger);
         Record("controls", refused && dialogText == null && tabOk && hintOk
                && skill == 2 && ReversiEngine.Depth == 4,
                "Pass refused with the original's message; RB jumped to a playable square; X hint pointed at column "
