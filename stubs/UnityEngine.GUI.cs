@@ -103,10 +103,13 @@ namespace UnityEngine {
         public static GUISkin skin { get; } = new GUISkin();
 
         public static void Label(Rect position, string text, GUIStyle style) {
-            if (Event.current.type != EventType.Repaint) return;
-            Vector2 a = matrix.MultiplyPoint(new Vector2(position.x, position.y));
-            Vector2 b = matrix.MultiplyPoint(new Vector2(position.xMax, position.yMax));
-            Screen.Labels.Add((text, new Rect(a.x, a.y, b.x - a.x, b.y - a.y)));
+            if (Event.current.type == EventType.Repaint) Screen.Labels.Add((text, OnScreen(position)));
+        }
+
+        // The rectangle through GUI.matrix, in screen pixels.
+        static Rect OnScreen(Rect r) {
+            Vector2 a = matrix.MultiplyPoint(new Vector2(r.x, r.y)), b = matrix.MultiplyPoint(new Vector2(r.xMax, r.yMax));
+            return new Rect(a.x, a.y, b.x - a.x, b.y - a.y);
         }
 
         public static void DrawTexture(Rect position, Texture2D image) {
@@ -117,15 +120,14 @@ namespace UnityEngine {
         // tinted by GUI.color and blended by its alpha. Tex coords run up from the bottom.
         public static void DrawTextureWithTexCoords(Rect position, Texture2D image, Rect texCoords) {
             if (Event.current.type != EventType.Repaint) return;
-            Vector2 a = matrix.MultiplyPoint(new Vector2(position.x, position.y));
-            Vector2 b = matrix.MultiplyPoint(new Vector2(position.xMax, position.yMax));
-            int x0 = Math.Max(0, (int)Math.Ceiling(a.x - 0.5f)), x1 = Math.Min(Screen.width, (int)Math.Ceiling(b.x - 0.5f));
-            int y0 = Math.Max(0, (int)Math.Ceiling(a.y - 0.5f)), y1 = Math.Min(Screen.height, (int)Math.Ceiling(b.y - 0.5f));
+            Rect s = OnScreen(position);
+            int x0 = Math.Max(0, (int)Math.Ceiling(s.x - 0.5f)), x1 = Math.Min(Screen.width, (int)Math.Ceiling(s.xMax - 0.5f));
+            int y0 = Math.Max(0, (int)Math.Ceiling(s.y - 0.5f)), y1 = Math.Min(Screen.height, (int)Math.Ceiling(s.yMax - 0.5f));
             int[] tx = new int[Math.Max(0, x1 - x0)];
             for (int x = x0; x < x1; x++)
-                tx[x - x0] = Texel(texCoords.x + (x + 0.5f - a.x) / (b.x - a.x) * texCoords.width, image.width, image.wrapMode);
+                tx[x - x0] = Texel(texCoords.x + (x + 0.5f - s.x) / s.width * texCoords.width, image.width, image.wrapMode);
             for (int y = y0; y < y1; y++) {
-                float v = texCoords.y + (1 - (y + 0.5f - a.y) / (b.y - a.y)) * texCoords.height;
+                float v = texCoords.y + (1 - (y + 0.5f - s.y) / s.height) * texCoords.height;
                 int row = Texel(v, image.height, image.wrapMode) * image.width, at = y * Screen.width;
                 for (int x = x0; x < x1; x++) {
                     Color t = image.pixels[row + tx[x - x0]];
