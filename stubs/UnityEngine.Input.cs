@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace UnityEngine {
     public enum KeyCode {
-        None, Backspace, Tab, Return, Escape, Space, G, H, S,
+        Backspace, Tab, Return, Escape, Space, G, H, S,
         KeypadEnter, UpArrow, DownArrow, RightArrow, LeftArrow, Home, End, PageUp, PageDown,
         F1, F10, RightShift, LeftShift, RightAlt, LeftAlt,
         JoystickButton0, JoystickButton1, JoystickButton2, JoystickButton3, JoystickButton4,

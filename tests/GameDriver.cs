@@ -22,12 +22,11 @@ sealed class GameDriver {
     // Long enough for a turn or a hint to be shown: two flickers of 0.24 s at 60 frames a second.
     public void Idle() { Frames(45); }
 
-    public bool Key(KeyCode key, KeyCode modifier = KeyCode.None) {
-        Devices.Hold(modifier);
-        Devices.Hold(key);
+    // Holds the keys together for a frame, then lets go of them for one.
+    public bool Key(params KeyCode[] keys) {
+        foreach (KeyCode k in keys) Devices.Hold(k);
         Frames(1);
-        Devices.Release(key);
-        Devices.Release(modifier);
+        foreach (KeyCode k in keys) Devices.Release(k);
         return Frames(1);
     }
 
