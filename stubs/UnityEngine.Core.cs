@@ -53,23 +53,13 @@ namespace UnityEngine {
         public bool Contains(Vector2 p) { return p.x >= x && p.x < xMax && p.y >= y && p.y < yMax; }
     }
 
-    // Only the 2D part that the GUI uses: x' = m00 x + m01 y + m03, y' = m10 x + m11 y + m13.
+    // Only what the GUI makes of it: a scale along x and y.
     public struct Matrix4x4 {
-        float m00, m01, m03, m10, m11, m13;
-        public static Matrix4x4 identity => new Matrix4x4 { m00 = 1, m11 = 1 };
-        public static Matrix4x4 Scale(Vector3 s) { return new Matrix4x4 { m00 = s.x, m11 = s.y }; }
-        internal Vector2 MultiplyPoint(Vector2 p) {
-            return new Vector2(m00 * p.x + m01 * p.y + m03, m10 * p.x + m11 * p.y + m13);
-        }
-        internal Matrix4x4 inverse {
-            get {
-                float det = m00 * m11 - m01 * m10;
-                Matrix4x4 i = new Matrix4x4 { m00 = m11 / det, m01 = -m01 / det, m10 = -m10 / det, m11 = m00 / det };
-                i.m03 = -(i.m00 * m03 + i.m01 * m13);
-                i.m13 = -(i.m10 * m03 + i.m11 * m13);
-                return i;
-            }
-        }
+        float sx, sy;
+        public static Matrix4x4 identity => new Matrix4x4 { sx = 1, sy = 1 };
+        public static Matrix4x4 Scale(Vector3 s) { return new Matrix4x4 { sx = s.x, sy = s.y }; }
+        internal Vector2 MultiplyPoint(Vector2 p) { return new Vector2(sx * p.x, sy * p.y); }
+        internal Matrix4x4 inverse => new Matrix4x4 { sx = 1 / sx, sy = 1 / sy };
     }
 
     public struct Resolution {

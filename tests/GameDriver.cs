@@ -65,8 +65,8 @@ sealed class GameDriver {
     // Lays out a position on the live board, all else empty: "H12 C13" puts the human's piece on
     // square 12 and the computer's on 13.
     public static void SetBoard(string pieces) {
-        for (int row = 1; row <= 8; row++)
-            for (int sq = row * 10 + 1; sq <= row * 10 + 8; sq++) ReversiEngine.DS[ReversiEngine.B0 + sq] = ReversiEngine.EMPTY;
+        ReversiEngine.InitBoards();
+        foreach (int centre in new[] { 44, 45, 54, 55 }) ReversiEngine.DS[ReversiEngine.B0 + centre] = ReversiEngine.EMPTY;
         foreach (string p in pieces.Split(' '))
             ReversiEngine.DS[ReversiEngine.B0 + int.Parse(p.Substring(1))] = (byte)(p[0] == 'H' ? ReversiEngine.HUMAN : ReversiEngine.COMP);
     }
