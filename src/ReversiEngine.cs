@@ -222,13 +222,10 @@ public static class ReversiEngine {
     }
 
     static int Final(int friendly, int ply) {
-        int step, pos, n = 0;
-        if (friendly == COMP) { step = DS_FINALCOMP; pos = (BoardBase(ply + 1) + 77) & 0xFF00; }
-        else                  { step = DS_FINALHUMAN; pos = 0; }
-        for (int i = 0; i < 78; i++) {
-            pos = (pos & 0xFF00) | DS[step]; step++;
-            n = (n + DS[(pos + step) & 0xFFFF]) & 0xFF;
-        }
+        // Each cell of the ply's board adds its piece's entry in the friendly side's table: 1 for a
+        // friendly piece, 255 (-1) for an enemy one, 0 for edge and empty.
+        int table = friendly == COMP ? DS_FINALCOMP : DS_FINALHUMAN, b = BoardBase(ply + 1), n = 0;
+        for (int s = 11; s <= 88; s++) n = (n + DS[table + DS[b + s]]) & 0xFF;
         // A nonzero count is pushed past WIN_SCORE so a finished game outranks every table score.
         // A count of 3 gives 32003 and -2 gives -32002; a draw stays 0.
         int res = (sbyte)n;

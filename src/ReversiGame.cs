@@ -952,8 +952,8 @@ public class ReversiGame : MonoBehaviour
                "Pass refused with the original's message; RB jumped to a playable square; X hint pointed at column "
                + (px + 1) + " row " + (py + 1) + "; RT twice set " + ReversiEngine.SkillNames[skill]
                + " (search depth " + ReversiEngine.Depth + ")");
-        Record("end scorer", ProbeFinalHuman() == 32117,
-               "end-of-game score after a human move = " + ProbeFinalHuman() + " (the original's 117 + 32000)");
+        Record("end scorer", ProbeFinalHuman() == 32003,
+               "end-of-game score after a human move = " + ProbeFinalHuman() + " (4 red less 1 blue, + 32000)");
         // play the rest of the game out with hints and passes
         int turns = 0;
         float t0 = Time.realtimeSinceStartup;

@@ -167,9 +167,13 @@ public class JobTests {
 
     [Fact]
     public void ComputerReply_IsALegalSquareOfTheSearchAndPassExactlyWhenItHasNone() {
+        // At Novice, after your move to 24 the computer's 25 takes all three of your discs and ends
+        // the game 6 to 0, while 12 and 14 take only one.
+        SetBoard("C21 H22 C23 C32");
+        ReversiEngine.Depth = 2;
+        Assert.Equal(25, ReversiEngine.HumanTurnThenComputer(24));
         // A whole game at Novice, the human playing the hints from the first move on.
         ReversiEngine.InitBoards();
-        ReversiEngine.Depth = 2;
         int sq = ReversiEngine.Square(4, 2);
         for (int turn = 0; turn < 64; turn++) {
             int reply = ReversiEngine.HumanTurnThenComputer(sq);
