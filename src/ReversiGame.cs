@@ -96,7 +96,7 @@ public class ReversiGame : MonoBehaviour
         // the scan in AfterComputer has run.
         busy = true;
         ClearMessage();
-        if (sq != 20) noMovesYet = false;
+        noMovesYet = false;
         // Cloned because ShowMove overwrites shown; the flicker has to start from the position
         // currently on screen.
         int[] before = (int[])shown.Clone();
