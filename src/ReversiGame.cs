@@ -642,7 +642,12 @@ public class ReversiGame : MonoBehaviour
 
         bool pointing = !busy && openMenu < 0 && dialogText == null && boxKind == null;
         int hover = SquareAt(e.mousePosition);
-        if (e.type == EventType.MouseMove || e.type == EventType.MouseDrag)
+        // A built player sends MouseMove only to editor windows, so a repaint that finds the mouse
+        // somewhere new counts as a move too.
+        mouseMoved = e.type == EventType.MouseMove || e.type == EventType.MouseDrag
+                     || (e.type == EventType.Repaint && mouseSeen != null && !mouseSeen.Equals(e.mousePosition));
+        if (e.type == EventType.Repaint) mouseSeen = e.mousePosition;
+        if (mouseMoved)
         {
             // Moving the mouse hands the pointer back to the mouse; keys and pad set pointerMode
             // again.
@@ -805,7 +810,7 @@ public class ReversiGame : MonoBehaviour
                     continue;
                 }
                 Rect r = new Rect(box.x + 1, y, box.width - 2, rowH);
-                if (r.Contains(e.mousePosition) && (e.type == EventType.MouseMove || e.type == EventType.MouseDrag))
+                if (r.Contains(e.mousePosition) && mouseMoved)
                     menuSel = i;
                 bool sel = i == menuSel;
                 if (sel) Fill(r, MenuHi);
@@ -1036,6 +1041,8 @@ public class ReversiGame : MonoBehaviour
     int[] shown = new int[100];
     int px, py;
     bool pointerMode;
+    bool mouseMoved;
+    Vector2? mouseSeen;
     bool mouseDownInside;
     int flickSq = -1;
     // the message strip and when it was shown

@@ -39,9 +39,11 @@ namespace UnityEngine {
         public static void Hold(KeyCode key) { holding.Add(key); }
         public static void Release(KeyCode key) { holding.Remove(key); }
 
+        // As in a built player, MouseMove goes only to editor windows: with no button held, a move
+        // reaches OnGUI only as the position of the events that follow.
         public static void MouseMove(float x, float y) {
             mouseAt = new Vector2(x, y);
-            mouse.Enqueue(new Event(mouseHeld ? EventType.MouseDrag : EventType.MouseMove, mouseAt));
+            if (mouseHeld) mouse.Enqueue(new Event(EventType.MouseDrag, mouseAt));
         }
         // A press or release somewhere else moves the mouse there first.
         static void MoveTo(float x, float y) {

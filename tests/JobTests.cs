@@ -259,7 +259,7 @@ public class JobTests {
         AssertColour(Color.black, Pixel(new Vector2(tip.x + 0.5f, tip.y + 6)));
         game.Key(KeyCode.Tab);
         AssertColour(Color.black, Pixel(Square(4, 2)));
-        Devices.MouseMove(Square(0, 0).x, Square(0, 0).y);
+        Devices.MouseMove(Square(0, 1).x, Square(0, 1).y);
         game.Frames(1);
         AssertColour(new Color32(192, 192, 192, 255), Pixel(Square(4, 2)));
     }
