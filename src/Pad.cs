@@ -173,12 +173,12 @@ public static class Pad {
         if (!GenericConnected) return;
         // PadX/PadY are the stick axes, HatX/HatY the hat switch; either one sets a direction.
         try {
-            float ADx = Input.GetAxisRaw("PadX"), ADy = Input.GetAxisRaw("PadY");
-            float HX  = Input.GetAxisRaw("HatX"), HY  = Input.GetAxisRaw("HatY");
-            now[(int)PadButton.Up]    = (ADy >  StickDead) || (HY >  StickDead);
-            now[(int)PadButton.Down]  = (ADy < -StickDead) || (HY < -StickDead);
-            now[(int)PadButton.Left]  = (ADx < -StickDead) || (HX < -StickDead);
-            now[(int)PadButton.Right] = (ADx >  StickDead) || (HX >  StickDead);
+            float stickX = Input.GetAxisRaw("PadX"), stickY = Input.GetAxisRaw("PadY");
+            float hatX = Input.GetAxisRaw("HatX"), hatY = Input.GetAxisRaw("HatY");
+            now[(int)PadButton.Up]    = (stickY >  StickDead) || (hatY >  StickDead);
+            now[(int)PadButton.Down]  = (stickY < -StickDead) || (hatY < -StickDead);
+            now[(int)PadButton.Left]  = (stickX < -StickDead) || (hatX < -StickDead);
+            now[(int)PadButton.Right] = (stickX >  StickDead) || (hatX >  StickDead);
         } catch (Exception) {} // an axis missing from the input settings leaves the directions unset
         now[(int)PadButton.A]      = Input.GetKey(KeyCode.JoystickButton0);
         now[(int)PadButton.B]      = Input.GetKey(KeyCode.JoystickButton1);

@@ -108,11 +108,11 @@ public static class ReversiEngine {
         DS[DS_PIECEFLAGS + COMP] = 2;
         byte[] fin = { 0,0, 255,1, 0,0, 1,255 };
         Array.Copy(fin, 0, DS, DS_FINALCOMP, 8);
-        for (int step = 0; step < 16; step++) {
+        for (int table = 0; table < 16; table++) {
             // Entry s belongs to square 11 + s, and each pair of zeros covers the two edge cells
             // between rows, so entry 11 is square 22. Weights are stored as raw bytes and read
             // back through sbyte, so negative values survive.
-            for (int s = 0; s < 78; s++) DS[DS_VALUES + step * 78 + s] = (byte)(sbyte)Values[step, s];
+            for (int s = 0; s < 78; s++) DS[DS_VALUES + table * 78 + s] = (byte)(sbyte)Values[table, s];
         }
         WriteString(2900, "Reversi");
         WriteString(2930, "You must Pass");
@@ -201,8 +201,8 @@ public static class ReversiEngine {
         // Each table index bit is set for an occupied corner: bit 3 for 11, bit 2 for 18, bit 1
         // for 81, bit 0 for 88. This works because only HUMAN and COMP have bit 1 set in their
         // cell value. With corners 11 and 88 taken, table 9 is used.
-        int hang = (((DS[b+11]&2)<<1 | DS[b+18]&6)<<1 | DS[b+81]&14)<<1 | DS[b+88];
-        int v = DS_VALUES + ((hang & 30) >> 1) * 78;
+        int corners = (((DS[b+11]&2)<<1 | DS[b+18]&6)<<1 | DS[b+81]&14)<<1 | DS[b+88];
+        int v = DS_VALUES + ((corners & 30) >> 1) * 78;
         DS[DS_SUMS+HUMAN*2] = DS[DS_SUMS+HUMAN*2+1] = DS[DS_SUMS+COMP*2] = DS[DS_SUMS+COMP*2+1] = 0;
         int flags = 0;
         for (int s = 0; s < 78; s++) {
@@ -213,9 +213,9 @@ public static class ReversiEngine {
             // sums that are never read.
             AddWord(DS_SUMS + piece * 2, (sbyte)DS[v + s]);
         }
-        int tc = (short)(DS[DS_SUMS+COMP*2] | DS[DS_SUMS+COMP*2+1] << 8);
-        int h  = (short)(DS[DS_SUMS+HUMAN*2] | DS[DS_SUMS+HUMAN*2+1] << 8);
-        int res = (friendly == COMP) ? tc - h : h - tc;
+        int compSum = (short)(DS[DS_SUMS+COMP*2] | DS[DS_SUMS+COMP*2+1] << 8);
+        int humanSum = (short)(DS[DS_SUMS+HUMAN*2] | DS[DS_SUMS+HUMAN*2+1] << 8);
+        int res = (friendly == COMP) ? compSum - humanSum : humanSum - compSum;
         // When the opposing side has no piece left, the game is decided for 'friendly'.
         if ((((friendly == COMP) ? flags : flags >> 1) & 1) == 0) return WIN_SCORE;
         return res;

@@ -149,9 +149,9 @@ public class ReversiGame : MonoBehaviour
             // move either. Otherwise you only have to pass.
             if (compMove == 20 || compAv == 20)
             {
-                int turll = ReversiEngine.Count(2), blue = ReversiEngine.Count(3);
-                if (turll > blue) ShowMessage("You Won by ", turll - blue);
-                else if (turll < blue) ShowMessage("You Lost by ", blue - turll);
+                int red = ReversiEngine.Count(2), blue = ReversiEngine.Count(3);
+                if (red > blue) ShowMessage("You Won by ", red - blue);
+                else if (red < blue) ShowMessage("You Lost by ", blue - red);
                 else ShowMessage("Tie Game", 0);
             }
             else ShowMessage("You must Pass", 0);
@@ -624,7 +624,7 @@ public class ReversiGame : MonoBehaviour
         float areaH = H - MenuH;
         Layout(W, areaH);
 
-        Fill(new Rect(0, clientY, W, areaH), Green);
+        Fill(new Rect(0, clientY, W, areaH), DarkBlue);
         DrawBoard();
 
         if (message != null)
@@ -719,28 +719,28 @@ public class ReversiGame : MonoBehaviour
 
     void DrawBoard()
     {
-        float x0 = left, bottom = clientY + top, D = cell * 8; int d = depth3d;
+        float x0 = left, y0 = clientY + top, D = cell * 8; int d = depth3d;
         // the shadow, the two side faces, then the top of the board
-        Fill(new Rect(x0 + 2 * d, bottom + 2 * d, D, D), Color.black);
+        Fill(new Rect(x0 + 2 * d, y0 + 2 * d, D, D), Color.black);
         for (int i = 1; i < d; i++)
         {
-            Fill(new Rect(x0 + D + i - 1, bottom + i, 1.6f, D), SideGrey);         // face to R
-            Fill(new Rect(x0 + i, bottom + D + i - 1, D, 1.6f), SideGrey);         // face to B
+            Fill(new Rect(x0 + D + i - 1, y0 + i, 1.6f, D), SideGrey);         // face to R
+            Fill(new Rect(x0 + i, y0 + D + i - 1, D, 1.6f), SideGrey);         // face to B
         }
-        Fill(new Rect(x0, bottom, D, D), BoardGrey);
+        Fill(new Rect(x0, y0, D, D), BoardGrey);
         for (int i = 0; i <= 8; i++)
         {
-            Fill(new Rect(x0 + i * cell, bottom, 1, D), Color.black);
-            Fill(new Rect(x0, bottom + i * cell, D, 1), Color.black);
+            Fill(new Rect(x0 + i * cell, y0, 1, D), Color.black);
+            Fill(new Rect(x0, y0 + i * cell, D, 1), Color.black);
         }
         if (d > 0)
         {
             // the outer edges of the side faces and the seams between them
-            Diagonal(x0 + D, bottom, d, 1, 1, Color.black);                        // T R
-            Fill(new Rect(x0 + D + d, bottom + d, 1, D), Color.black);             // the line to R
-            Fill(new Rect(x0 + d, bottom + D + d, D + 1, 1), Color.black);         // the line to B
-            Diagonal(x0, bottom + D, d, 1, 1, Color.black);                        // B L
-            Diagonal(x0 + D, bottom + D, d, 1, 1, Color.black);                    // B R
+            Diagonal(x0 + D, y0, d, 1, 1, Color.black);                        // T R
+            Fill(new Rect(x0 + D + d, y0 + d, 1, D), Color.black);             // the line to R
+            Fill(new Rect(x0 + d, y0 + D + d, D + 1, 1), Color.black);         // the line to B
+            Diagonal(x0, y0 + D, d, 1, 1, Color.black);                        // B L
+            Diagonal(x0 + D, y0 + D, d, 1, 1, Color.black);                    // B R
         }
         for (int y = 0; y < 8; y++)
             for (int x = 0; x < 8; x++)
@@ -1095,7 +1095,7 @@ public class ReversiGame : MonoBehaviour
 
     // --- colours -------------------------------------------------------------------
 
-    static readonly Color Green = new Color32(0, 0, 170, 255);
+    static readonly Color DarkBlue = new Color32(0, 0, 170, 255);
     static readonly Color BoardGrey = new Color32(192, 192, 192, 255);
     static readonly Color SideGrey = new Color32(128, 128, 128, 255);
     static readonly Color Red = new Color32(255, 0, 0, 255);
