@@ -27,7 +27,7 @@ public static class ReversiEngine {
     /// <summary>
     /// Board 0 is the live game, and higher boards are per-ply copies used by the search.
     /// </summary>
-    public const int B0 = 2098;
+    public const int B0 = DS_BOARDS;
 
     /// <summary>
     /// Rows and columns 0..7 map to squares 11..88; for example, Square(3, 4) = 45. ScreenX and

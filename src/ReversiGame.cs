@@ -58,9 +58,9 @@ public class ReversiGame : MonoBehaviour
         UpdateTitle();
         noMovesYet = true;
         ClearMessage();
-        // With humanLegal at 20 Pass is allowed, so on the first move you may pass and let the
+        // With humanLegal at PASS Pass is allowed, so on the first move you may pass and let the
         // computer open. AfterComputer sets it from the scan after each turn.
-        humanLegal = 20;
+        humanLegal = ReversiEngine.PASS;
         ReversiEngine.InitBoards();
         CopyShown();
     }
@@ -70,7 +70,7 @@ public class ReversiGame : MonoBehaviour
     public void PlaySquare(int sq)
     {
         if (busy || dialogText != null || boxKind != null) return;
-        if (!ReversiEngine.IsLegal(sq, 2))
+        if (!ReversiEngine.IsLegal(sq, ReversiEngine.HUMAN))
         {
             dialogText = "You may only move to a space where the cursor is a cross.";
             return;
@@ -81,12 +81,12 @@ public class ReversiGame : MonoBehaviour
     public void Pass()
     {
         if (busy || dialogText != null || boxKind != null) return;
-        if (humanLegal != 20)
+        if (humanLegal != ReversiEngine.PASS)
         {
             dialogText = "You may not pass.  Move where the cursor is a cross.";
             return;
         }
-        StartCoroutine(Turn(20));
+        StartCoroutine(Turn(ReversiEngine.PASS));
     }
 
     /// One turn: your move and the computer's reply, each shown as it is made.
@@ -103,15 +103,15 @@ public class ReversiGame : MonoBehaviour
         int reply = ReversiEngine.HumanTurnThenComputer(sq);
         int[] afterHuman = new int[100];
         for (int s = 0; s < 100; s++) afterHuman[s] = ReversiEngine.Cell(s);
-        if (sq != 20) yield return ShowMove(sq, 2, before, afterHuman);
+        if (sq != ReversiEngine.PASS) yield return ShowMove(sq, ReversiEngine.HUMAN, before, afterHuman);
         // Cells read before this call give the position after your move alone; afterComp then
         // holds the position after the reply, so the two moves can be shown one after the other.
-        ReversiEngine.Apply(2098, reply, 3);
-        if (reply != 20)
+        ReversiEngine.Apply(ReversiEngine.B0, reply, ReversiEngine.COMP);
+        if (reply != ReversiEngine.PASS)
         {
             int[] afterComp = new int[100];
             for (int s = 0; s < 100; s++) afterComp[s] = ReversiEngine.Cell(s);
-            yield return ShowMove(reply, 3, afterHuman, afterComp);
+            yield return ShowMove(reply, ReversiEngine.COMP, afterHuman, afterComp);
         }
         CopyShown();
         AfterComputer(reply);
@@ -125,14 +125,14 @@ public class ReversiGame : MonoBehaviour
         // shown is what DrawBoard reads, so the board holds the earlier position while the square
         // blinks and takes on 'to' only at the end.
         System.Array.Copy(from, shown, 100);
-        int col = side == 3 ? 1 : 2;
-        // Four steps alternate the two colours and end on the mover's. For side 3 they go 2, 3, 2,
-        // 3, so the square shows blue for the last 0.06 s of the 0.24 s.
+        int col = side == ReversiEngine.COMP ? 1 : 2;
+        // Four steps alternate the two colours and end on the mover's. For COMP they go HUMAN,
+        // COMP, HUMAN, COMP, so the square shows blue for the last 0.06 s of the 0.24 s.
         for (int i = 0; i < 4; i++)
         {
             col = col == 1 ? 2 : 1;
             flickSq = sq;
-            flickColor = col == 1 ? 3 : 2;
+            flickColor = col == 1 ? ReversiEngine.COMP : ReversiEngine.HUMAN;
             yield return new WaitForSecondsRealtime(FlickerStep);
         }
         flickSq = -1;
@@ -143,20 +143,20 @@ public class ReversiGame : MonoBehaviour
     {
         ReversiEngine.ScanAfterComputer(out int av, out int compAv);
         humanLegal = av;
-        if (av == 20)
+        if (av == ReversiEngine.PASS)
         {
             // The game ends when you have no move and the computer either just passed or has no
             // move either. Otherwise you only have to pass.
-            if (compMove == 20 || compAv == 20)
+            if (compMove == ReversiEngine.PASS || compAv == ReversiEngine.PASS)
             {
-                int red = ReversiEngine.Count(2), blue = ReversiEngine.Count(3);
+                int red = ReversiEngine.Count(ReversiEngine.HUMAN), blue = ReversiEngine.Count(ReversiEngine.COMP);
                 if (red > blue) ShowMessage("You Won by ", red - blue);
                 else if (red < blue) ShowMessage("You Lost by ", blue - red);
                 else ShowMessage("Tie Game", 0);
             }
             else ShowMessage("You must Pass", 0);
         }
-        else if (compMove == 20)
+        else if (compMove == ReversiEngine.PASS)
             ShowMessage("Pass", 0);
     }
 
@@ -179,7 +179,7 @@ public class ReversiGame : MonoBehaviour
         if (busy || dialogText != null || boxKind != null) return;
         // nothing to hint when you must pass; before the first move it points
         // at an opening square
-        if (humanLegal == 20 && !noMovesYet) return;
+        if (humanLegal == ReversiEngine.PASS && !noMovesYet) return;
         // Any hint makes this a practice game until NewGame clears it.
         if (!practice)
         {
@@ -188,7 +188,7 @@ public class ReversiGame : MonoBehaviour
         }
         // Before the first move the hint is always the square at column 5, row 3.
         int sq = noMovesYet ? ReversiEngine.Square(4, 2) : ReversiEngine.Hint();
-        if (sq == 20) return;
+        if (sq == ReversiEngine.PASS) return;
         px = ReversiEngine.ScreenX(sq);
         py = ReversiEngine.ScreenY(sq);
         pointerMode = true;
@@ -199,17 +199,17 @@ public class ReversiGame : MonoBehaviour
     {
         busy = true;
         int col = 3;
-        // Three steps give blue, red, blue (0.18 s). Then flickColor 1 draws the square as bare
+        // Three steps give blue, red, blue (0.18 s). Then flickColor EMPTY draws the square as bare
         // board for one frame before it clears.
         for (int i = 0; i < 3; i++)
         {
             col = col == 1 ? 2 : 1;
             flickSq = sq;
-            flickColor = col == 1 ? 3 : 2;
+            flickColor = col == 1 ? ReversiEngine.COMP : ReversiEngine.HUMAN;
             yield return new WaitForSecondsRealtime(FlickerStep);
         }
         flickSq = sq;
-        flickColor = 1;
+        flickColor = ReversiEngine.EMPTY;
         yield return null;
         flickSq = -1;
         busy = false;
@@ -232,7 +232,7 @@ public class ReversiGame : MonoBehaviour
     public void TabJump(bool forward)
     {
         if (busy) return;
-        if (humanLegal == 20 && !noMovesYet) return;
+        if (humanLegal == ReversiEngine.PASS && !noMovesYet) return;
         int x = px, y = py;
         // Wraps row by row. 65 steps visit every square and reach the current one last, so if no
         // playable square turns up the pointer stays put.
@@ -248,8 +248,8 @@ public class ReversiGame : MonoBehaviour
                 x--; if (x < 0) { x = 7; y--; if (y < 0) y = 7; }
             }
             int dest = ReversiEngine.Square(x, y);
-            if (ReversiEngine.Cell(dest) == 1
-                && ReversiEngine.IsLegal(dest, 2))
+            if (ReversiEngine.Cell(dest) == ReversiEngine.EMPTY
+                && ReversiEngine.IsLegal(dest, ReversiEngine.HUMAN))
             {
                 px = x; py = y;
                 pointerMode = true;
@@ -657,12 +657,12 @@ public class ReversiGame : MonoBehaviour
         // the cross mouse pointer over a legal square; the drawn pointer shows
         // when it is moved with the keys or the pad
         if (e.type == EventType.Repaint)
-            SetPointer(!pointerMode && pointing && hover > 0 && ReversiEngine.IsLegal(hover, 2));
+            SetPointer(!pointerMode && pointing && hover > 0 && ReversiEngine.IsLegal(hover, ReversiEngine.HUMAN));
         if (pointerMode && openMenu < 0)
         {
             int sq = ReversiEngine.Square(px, py);
             Vector2 c = new Vector2(left + px * cell + cell / 2f, clientY + top + py * cell + cell / 2f);
-            if (pointing && ReversiEngine.IsLegal(sq, 2))
+            if (pointing && ReversiEngine.IsLegal(sq, ReversiEngine.HUMAN))
             {
                 // Divided by uiScale so the cross stays 48 by 3 screen pixels at any window size.
                 float len = 24 / uiScale, wide = 3 / uiScale;           // a cross of fixed screen size
@@ -748,12 +748,12 @@ public class ReversiGame : MonoBehaviour
                 int sq = ReversiEngine.Square(x, y);
                 int col = sq == flickSq ? flickColor : shown[sq];
                 Rect r = PieceRect(x, y);
-                // flickColor 1 draws the square as bare board, hiding any piece shown on it.
-                if (sq == flickSq && col == 1) { Fill(r, BoardGrey); continue; }
-                if (col == 2 || col == 3)
+                // flickColor EMPTY draws the square as bare board, hiding any piece shown on it.
+                if (sq == flickSq && col == ReversiEngine.EMPTY) { Fill(r, BoardGrey); continue; }
+                if (col == ReversiEngine.HUMAN || col == ReversiEngine.COMP)
                 {
                     Color was = GUI.color;
-                    GUI.color = col == 2 ? Red : Blue;
+                    GUI.color = col == ReversiEngine.HUMAN ? Red : Blue;
                     GUI.DrawTexture(r, disc);
                     GUI.color = Color.black;
                     GUI.DrawTexture(r, ring);
@@ -927,16 +927,16 @@ public class ReversiGame : MonoBehaviour
         for (int i = 0; i < 4; i++) yield return Press(PadButton.Right);
         for (int i = 0; i < 2; i++) yield return Press(PadButton.Down);
         int sq = ReversiEngine.Square(px, py);
-        Record("move", px == 4 && py == 2 && ReversiEngine.IsLegal(sq, 2),
+        Record("move", px == 4 && py == 2 && ReversiEngine.IsLegal(sq, ReversiEngine.HUMAN),
                "controller moved the pointer to column " + (px + 1) + " row " + (py + 1) + " (a legal square)");
-        int redBefore = ReversiEngine.Count(2), blueBefore = ReversiEngine.Count(3);
+        int redBefore = ReversiEngine.Count(ReversiEngine.HUMAN), blueBefore = ReversiEngine.Count(ReversiEngine.COMP);
         yield return Press(PadButton.A);
         yield return WaitIdle();
-        int c = ReversiEngine.BestMove[0], red = ReversiEngine.Count(2),
-            blue = ReversiEngine.Count(3);
+        int c = ReversiEngine.BestMove[0], red = ReversiEngine.Count(ReversiEngine.HUMAN),
+            blue = ReversiEngine.Count(ReversiEngine.COMP);
         // A move adds one piece and captures only change colours, so your move plus the reply add
         // exactly two.
-        Record("act", ReversiEngine.Cell(sq) != 1 && c != 20
+        Record("act", ReversiEngine.Cell(sq) != ReversiEngine.EMPTY && c != ReversiEngine.PASS
                       && red + blue == redBefore + blueBefore + 2,
                "played column 5 row 3 (red " + redBefore + "->" + red + ", blue " + blueBefore + "->" + blue
                + "), computer replied at column " + (ReversiEngine.ScreenX(c) + 1) + " row " + (ReversiEngine.ScreenY(c) + 1));
@@ -946,10 +946,10 @@ public class ReversiGame : MonoBehaviour
         yield return Press(PadButton.A);
         px = 0; py = 0;
         yield return Press(PadButton.R);
-        bool tabOk = ReversiEngine.IsLegal(ReversiEngine.Square(px, py), 2);
+        bool tabOk = ReversiEngine.IsLegal(ReversiEngine.Square(px, py), ReversiEngine.HUMAN);
         yield return Press(PadButton.X);                      // hint - puts the pointer on it
         yield return WaitIdle();
-        bool hintOk = practice && ReversiEngine.IsLegal(ReversiEngine.Square(px, py), 2);
+        bool hintOk = practice && ReversiEngine.IsLegal(ReversiEngine.Square(px, py), ReversiEngine.HUMAN);
         yield return Press(PadButton.RTrigger);
         yield return Press(PadButton.RTrigger);
         Record("controls", refused && dialogText == null && tabOk && hintOk
@@ -966,7 +966,7 @@ public class ReversiGame : MonoBehaviour
         while (turns < 80)
         {
             turns++;
-            if (humanLegal != 20 || noMovesYet)
+            if (humanLegal != ReversiEngine.PASS || noMovesYet)
             {
                 // X puts the pointer on the hinted square and A plays it.
                 yield return Press(PadButton.X);
@@ -987,9 +987,9 @@ public class ReversiGame : MonoBehaviour
                 if (dialogText != null) yield return Press(PadButton.A);
             }
         }
-        int finalRed = ReversiEngine.Count(2), finalBlue = ReversiEngine.Count(3);
-        Record("full game", ended && !ReversiEngine.HasMove(2098, 2)
-               && !ReversiEngine.HasMove(2098, 3),
+        int finalRed = ReversiEngine.Count(ReversiEngine.HUMAN), finalBlue = ReversiEngine.Count(ReversiEngine.COMP);
+        Record("full game", ended && !ReversiEngine.HasMove(ReversiEngine.B0, ReversiEngine.HUMAN)
+               && !ReversiEngine.HasMove(ReversiEngine.B0, ReversiEngine.COMP),
                "game ended after " + turns + " turns, red " + finalRed + " blue " + finalBlue
                + ", message strip \"" + message + "\" (" + (Time.realtimeSinceStartup - t0).ToString("0.0") + " s)");
         // the hud part of it: wait for a repaint and look at the flags
@@ -1021,7 +1021,7 @@ public class ReversiGame : MonoBehaviour
 
     static int ProbeFinalHuman()
     {
-        return ReversiEngine.ProbeFinal(2);
+        return ReversiEngine.ProbeFinal(ReversiEngine.HUMAN);
     }
 
     static string Esc(string s)
@@ -1036,7 +1036,7 @@ public class ReversiGame : MonoBehaviour
     bool practice;
     bool busy;
     // the pointer
-    int humanLegal = 20;
+    int humanLegal = ReversiEngine.PASS;
     bool noMovesYet = true;
     int[] shown = new int[100];
     int px, py;
