@@ -112,7 +112,7 @@ public static class ReversiEngine {
             // Entry s belongs to square 11 + s, and each pair of zeros covers the two edge cells
             // between rows, so entry 11 is square 22. Weights are stored as raw bytes and read
             // back through sbyte, so negative values survive.
-            for (int s = 0; s < 78; s++) DS[DS_VALUES + table * 78 + s] = (byte)(sbyte)Values[table, s];
+            for (int s = 0; s < 78; s++) DS[DS_VALUES + table * 78 + s] = (byte)Values[table, s];
         }
         WriteString(2900, "Reversi");
         WriteString(2930, "You must Pass");

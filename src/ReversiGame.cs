@@ -954,7 +954,7 @@ public class ReversiGame : MonoBehaviour
         yield return Press(PadButton.RTrigger);
         Record("controls", refused && dialogText == null && tabOk && hintOk
                && skill == 2 && ReversiEngine.Depth == 4,
-               "Pass refused with the original's message; RB jumped to a playable square; X hint pointed at column "
+               "Pass refused with its message; RB jumped to a playable square; X hint pointed at column "
                + (px + 1) + " row " + (py + 1) + "; RT twice set " + ReversiEngine.SkillNames[skill]
                + " (search depth " + ReversiEngine.Depth + ")");
         Record("end scorer", ProbeFinalHuman() == 32003,
