@@ -141,13 +141,12 @@ public class ReversiGame : MonoBehaviour
 
     void AfterComputer(int compMove)
     {
-        ReversiEngine.ScanAfterComputer(out int av, out int compAv);
-        humanLegal = av;
-        if (av == ReversiEngine.PASS)
+        ReversiEngine.ScanAfterComputer(out humanLegal, out int compLegal);
+        if (humanLegal == ReversiEngine.PASS)
         {
             // The game ends when you have no move and the computer either just passed or has no
             // move either. Otherwise you only have to pass.
-            if (compMove == ReversiEngine.PASS || compAv == ReversiEngine.PASS)
+            if (compMove == ReversiEngine.PASS || compLegal == ReversiEngine.PASS)
             {
                 int red = ReversiEngine.Count(ReversiEngine.HUMAN), blue = ReversiEngine.Count(ReversiEngine.COMP);
                 if (red > blue) ShowMessage("You Won by ", red - blue);
