@@ -58,7 +58,7 @@ public class ReversiGame : MonoBehaviour
         UpdateTitle();
         noMovesYet = true;
         ClearMessage();
-        // With humanLegal at PASS Pass is allowed, so on the first move you may pass and let the
+        // With humanLegal at PASS, Pass is allowed, so on the first move you may pass and let the
         // computer open. AfterComputer sets it from the scan after each turn.
         humanLegal = ReversiEngine.PASS;
         ReversiEngine.InitBoards();
